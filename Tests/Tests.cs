@@ -4,6 +4,7 @@ using System.ComponentModel;
 using System.Diagnostics;
 using System.IO;
 using System.Linq;
+using System.Runtime.InteropServices;
 using System.Text.RegularExpressions;
 using System.Windows.Forms;
 using Xunit;
@@ -42,14 +43,18 @@ namespace xDefrag.Tests
             return int.Parse(Regex.Match(Run("filefrag", "\"" + file + "\""), @"(\d+) extents? found").Groups[1].Value);
         }
 
+        [DllImport("libc")]
+        static extern int fsync(IntPtr fd);
+
         /// <summary>
-        /// Writes the files in turns of 8 KiB, each synced to disk, so each gets many extents.
+        /// Writes the files in turns of 8 KiB, each synced to disk, so each gets more extents than
+        /// DefragManager asks for at once.
         /// </summary>
         static Dictionary<string, byte[]> WriteFragmented(params string[] files)
         {
             Random random = new Random(1);
             Dictionary<string, List<byte>> written = files.ToDictionary(f => f, f => new List<byte>());
-            for (int round = 0; round < 20; round++)
+            for (int round = 0; round < 70; round++)
             {
                 foreach (string file in files)
                 {
@@ -58,14 +63,18 @@ namespace xDefrag.Tests
                     using (FileStream stream = new FileStream(file, FileMode.Append))
                     {
                         stream.Write(block, 0, block.Length);
-                        stream.Flush(true);
+                    }
+                    // Synced once closed, as `sync FILE` does, so that each piece gets a place of its own.
+                    using (FileStream stream = File.OpenRead(file))
+                    {
+                        fsync(stream.SafeFileHandle.DangerousGetHandle());
                     }
                     written[file].AddRange(block);
                 }
             }
             foreach (string file in files)
             {
-                Assert.True(FileFrag(file) > 1, file + " is not fragmented");
+                Assert.True(FileFrag(file) > 64, file + " is not fragmented enough");
             }
             return written.ToDictionary(w => w.Key, w => w.Value.ToArray());
         }
