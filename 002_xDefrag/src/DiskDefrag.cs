@@ -53,6 +53,11 @@ namespace xDefrag
             buttonDefrag.Text = Translate(3);
             buttonStop.Text = Translate(14);
             buttonExit.Text = Translate(15);
+            ShowStatus();
+        }
+
+        private void ShowStatus()
+        {
             labelStatus.Text = status();
             labelFile.Text = fileStatus();
         }
@@ -193,7 +198,7 @@ namespace xDefrag
             status = () => Translate(file == null ? 52 : 30);
             fileStatus = () => file == null ? "" : Translate(24) + file;
             progressBar1.Value = e.ProgressPercentage;
-            SetTexts();
+            ShowStatus();
         }
 
         private void backgroundWorker1_RunWorkerCompleted(object sender, RunWorkerCompletedEventArgs e)

@@ -50,6 +50,11 @@ namespace xDefrag
             buttonStop.Text = Translate(14);
             buttonExit.Text = Translate(15);
             labelLanguage.Text = Translate(13);
+            ShowStatus();
+        }
+
+        private void ShowStatus()
+        {
             labelStatus.Text = status();
             labelFile.Text = fileStatus();
         }
@@ -174,7 +179,7 @@ namespace xDefrag
             string file = (string)e.UserState;
             status = () => Translate(2);
             fileStatus = () => Translate(10) + file;
-            SetTexts();
+            ShowStatus();
         }
 
         private void backgroundWorkerAnalyse_RunWorkerCompleted(object sender, RunWorkerCompletedEventArgs e)
@@ -184,7 +189,7 @@ namespace xDefrag
             listView1.Items.AddRange(found.ToArray());
             status = () => found.Count == 0 ? Translate(16) : found.Count + Translate(18);
             fileStatus = () => "";
-            SetTexts();
+            ShowStatus();
         }
 
         /// <summary>
@@ -226,7 +231,7 @@ namespace xDefrag
             string file = (string)e.UserState;
             status = () => Translate(9);
             fileStatus = () => Translate(24) + file;
-            SetTexts();
+            ShowStatus();
         }
 
         private void backgroundWorkerDefrag_RunWorkerCompleted(object sender, RunWorkerCompletedEventArgs e)
@@ -239,7 +244,7 @@ namespace xDefrag
             }
             status = () => Translate(25) + done.Count;
             fileStatus = () => "";
-            SetTexts();
+            ShowStatus();
         }
 
         #region Windows Form Designer generated code
