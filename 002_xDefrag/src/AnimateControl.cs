@@ -45,7 +45,7 @@ namespace xDefrag
             // A random jump can only happen at the start of a cycle, when the index is 0.
             if (SelectedIndex == 0 & Random)
             {
-                SelectedIndex = rnd.Next(0, fAnimatedImages.Images.Count - 1);
+                SelectedIndex = rnd.Next(0, fAnimatedImages.Images.Count);
             }
 
             pictureBox1.Image = this.AnimatedImages.Images[SelectedIndex];
@@ -142,7 +142,7 @@ namespace xDefrag
 
             if (SelectedIndex == 0 & Random)
             {
-                SelectedIndex = rnd.Next(0, fAnimatedImages.Images.Count - 1);
+                SelectedIndex = rnd.Next(0, fAnimatedImages.Images.Count);
             }
 
             pictureBox1.Image = this.AnimatedImages.Images[SelectedIndex];
@@ -164,6 +164,10 @@ namespace xDefrag
             if (disposing & !(components == null))
             {
                 components.Dispose();
+            }
+            if (disposing)
+            {
+                aTimer.Dispose();
             }
             base.Dispose(disposing);
         }

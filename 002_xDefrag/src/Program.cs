@@ -28,9 +28,10 @@ namespace xDefrag
             {
                 for (int i = 0; i < cmdArgs.Length; i++)
                 {
-                    // A three-character argument such as C:\ is taken as a drive root. The first
-                    // one found wins.
-                    if (cmdArgs[i].Length == 3)
+                    // A three-character argument that names a drive's root, such as C:\, is taken
+                    // as that drive. The first one found wins.
+                    if (cmdArgs[i].Length == 3 && Array.Exists(DriveInfo.GetDrives(),
+                        d => d.Name.Equals(cmdArgs[i].Replace("\"", @"\"), StringComparison.OrdinalIgnoreCase)))
                     {
                         tmpCmdArgs = cmdArgs[i];
                         drive_found = true;
